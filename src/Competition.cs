@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace FS2KML
 {
@@ -170,9 +171,9 @@ namespace FS2KML
                             // Coordinates go out as lon,lat,altitude, the order KML expects. Each
                             // vertex sits 1000 m above ground, and extrude drops the wall to the
                             // ground to form the cylinder.
-                            scratch = rad2deg(lonres) + "," + rad2deg(latres) + ",1000\r\n";
-                            // Number formatting follows the current culture, so a locale with a
-                            // comma decimal separator would corrupt the coordinate list.
+                            // Numbers are written in the invariant format, so a locale with a
+                            // comma decimal separator does not corrupt the coordinate list.
+                            scratch = rad2deg(lonres).ToString(CultureInfo.InvariantCulture) + "," + rad2deg(latres).ToString(CultureInfo.InvariantCulture) + ",1000\r\n";
                             writer.WriteString(scratch.Replace(" ",string.Empty));
                         }
                         writer.WriteEndElement();
@@ -188,7 +189,7 @@ namespace FS2KML
 
                         // The turnpoint marker sits at ground level, unlike the ring and the
                         // course line, which are at 1000 m.
-                        scratch = wpt.lon + "," + wpt.lat + ",0";
+                        scratch = wpt.lon.ToString(CultureInfo.InvariantCulture) + "," + wpt.lat.ToString(CultureInfo.InvariantCulture) + ",0";
                         writer.WriteElementString("coordinates", scratch.Replace(" ", string.Empty));
                         writer.WriteEndElement(); //End point
                         writer.WriteEndElement(); //End multigeometry
@@ -220,15 +221,17 @@ namespace FS2KML
 
                         }
 
-                        scratch = wpt.lon + "," + wpt.lat + ",1000\r\n";
+                        scratch = wpt.lon.ToString(CultureInfo.InvariantCulture) + "," + wpt.lat.ToString(CultureInfo.InvariantCulture) + ",1000\r\n";
                         writer.WriteString(scratch.Replace(" ", string.Empty));
                     }
 
-                    // These three closes assume the LineString was opened above. With an empty
-                    // waypoint list they would close the Placemark and the task Folder instead,
-                    // which throws off the nesting.
-                    writer.WriteEndElement(); //End coordinates
-                    writer.WriteEndElement(); //End LineString
+                    // The LineString is closed only where it was opened above, so a task with no
+                    // waypoints keeps a route Placemark without one.
+                    if (firstpoint == false)
+                    {
+                        writer.WriteEndElement(); //End coordinates
+                        writer.WriteEndElement(); //End LineString
+                    }
                     writer.WriteEndElement(); //End Placemark
 
                     writer.WriteEndElement(); //End Folder

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -47,10 +48,8 @@ namespace FS2KML
                 }
                 if (fsdb.NodeType == XmlNodeType.Element && fsdb.Name == "FsTask")
                 {
-                    // Each FsTask start element toggles the flag, and any end element clears it.
-                    // An FsTask whose flag was cleared inside it is switched off again by the next
-                    // FsTask tag, so tasks get skipped depending on where end elements appear.
-                    intask = !intask; //studid
+                    // Each FsTask start element begins a task, and any end element clears the flag.
+                    intask = true;
                 }
 
                 if (intask)
@@ -98,10 +97,9 @@ namespace FS2KML
                                     Competition.taskWaypoint waypoint = new Competition.taskWaypoint();
 
                                     waypoint.wptname = fsdb.GetAttribute("id");
-                                    // Convert uses the current culture, so a comma-decimal locale
-                                    // misreads dot-decimal coordinates.
-                                    waypoint.lat = Convert.ToDouble(fsdb.GetAttribute("lat"));
-                                    waypoint.lon = Convert.ToDouble(fsdb.GetAttribute("lon"));
+                                    // The file's coordinates are dot-decimal whatever the user's culture.
+                                    waypoint.lat = Convert.ToDouble(fsdb.GetAttribute("lat"), CultureInfo.InvariantCulture);
+                                    waypoint.lon = Convert.ToDouble(fsdb.GetAttribute("lon"), CultureInfo.InvariantCulture);
                                     waypoint.radius = Convert.ToInt32(fsdb.GetAttribute("radius"));
                                     waypoint.open = fsdb.GetAttribute("open");
                                     waypoint.close = fsdb.GetAttribute("close");
