@@ -155,10 +155,10 @@ namespace FS2KML
                         double latres;
                         double lonres;
 
-                        // 30 steps of 12 degrees each cover 0 to 348 degrees, so the ring has 30
-                        // vertices and is not closed by repeating the first point.
-                        for (int i=0 ; i < 30 ; i++){
-                            f = deg2rad((double)i * 12.0);
+                        // 30 steps of 12 degrees each cover 0 to 348 degrees, and a 31st vertex
+                        // repeats the first point, so the ring is closed as KML requires.
+                        for (int i=0 ; i <= 30 ; i++){
+                            f = deg2rad((double)(i % 30) * 12.0);
                             // Destination point on a sphere of the earth's equatorial radius: the
                             // point at angular distance angle_of_radius from the centre along
                             // bearing f.

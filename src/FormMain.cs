@@ -35,7 +35,9 @@ namespace FS2KML
             comp.details.tasks = new List<Competition.taskDefinition>();
 
             // Forward-only scan. Competition attributes, tasks and turnpoints are picked up as
-            // their elements stream past.
+            // their elements stream past. The reader is disposed once the scan ends or throws, so
+            // the input file is not left open.
+            using (fsdb)
             while (fsdb.Read())
             {
                 if (fsdb.NodeType == XmlNodeType.Element && fsdb.Name == "FsCompetition")
@@ -48,7 +50,7 @@ namespace FS2KML
                 }
                 if (fsdb.NodeType == XmlNodeType.Element && fsdb.Name == "FsTask")
                 {
-                    // Each FsTask start element begins a task, and any end element clears the flag.
+                    // Each FsTask start element begins a task, and its end element clears the flag.
                     intask = true;
                 }
 
@@ -57,7 +59,8 @@ namespace FS2KML
                     switch (fsdb.NodeType)
                     {
                         case XmlNodeType.EndElement: //only track the top level XML tags
-                            intask = false;
+                            if (fsdb.Name == "FsTask")
+                                intask = false;
                             break;
                         case XmlNodeType.Element:
                             if (fsdb.HasAttributes)

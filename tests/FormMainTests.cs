@@ -90,7 +90,7 @@ namespace FS2KML.Tests
             Assert.Equal("12:00 - 18:00", placemark.Element(kml + "description").Value);
 
             double[][] ring = Coordinates(placemark.Descendants(kml + "Polygon").Single());
-            Assert.Equal(30, ring.Length);
+            Assert.Equal(31, ring.Length);
             foreach (double[] vertex in ring)
             {
                 Assert.Equal(3, vertex.Length);
@@ -215,14 +215,16 @@ namespace FS2KML.Tests
         }
 
         [Fact]
-        public void Create_AfterSelfClosingTask_NextTaskKeepsItsTurnpoints()
+        public void Create_AfterSelfClosingTaskAndNestedEndTags_TaskKeepsItsTurnpoints()
         {
-            WriteFsdb("<FsTask id=\"1\" name=\"Cancelled\" />\n", Task("2", "Race to goal", Turnpoint("A01", 46.7531, 13.1809, 400)));
+            WriteFsdb("<FsTask id=\"1\" name=\"Cancelled\" />\n", Task("2", "Race to goal",
+                Turnpoint("A01", 46.7531, 13.1809, 400).Replace(" />", "></FsTurnpoint>"), Turnpoint("B02", 46.8, 13.3, 1000)));
 
             XElement[] tasks = Create();
 
             Assert.Equal(new[] { "1", "2" }, tasks.Select(t => t.Element(kml + "name").Value));
             AssertTurnpoint(tasks[1], "A01", 46.7531, 13.1809, 400);
+            AssertTurnpoint(tasks[1], "B02", 46.8, 13.3, 1000);
         }
     }
 }
