@@ -137,7 +137,7 @@ namespace FS2KML
                         // Turns the radius in metres into a central angle in radians by dividing
                         // by the equatorial earth radius. Example: a 400 m radius gives about
                         // 6.27e-5 rad.
-                        angle_of_radius = (double)wpt.radius / 6378137.0;
+                        angle_of_radius = wpt.radius / 6378137.0;
 
                         writer.WriteStartElement("Polygon");
                         writer.WriteAttributeString("id", "cylinder");
@@ -158,7 +158,7 @@ namespace FS2KML
                         // 30 steps of 12 degrees each cover 0 to 348 degrees, and a 31st vertex
                         // repeats the first point, so the ring is closed as KML requires.
                         for (int i=0 ; i <= 30 ; i++){
-                            f = deg2rad((double)(i % 30) * 12.0);
+                            f = deg2rad((i % 30) * 12.0);
                             // Destination point on a sphere of the earth's equatorial radius: the
                             // point at angular distance angle_of_radius from the centre along
                             // bearing f.
